@@ -78,7 +78,8 @@ namespace ADOHost.Tests
         [Fact]
         public void CtrlCClosesTheHost()
         {
-            var host = StartHost("script", "-qefc \"mono ADOHost.exe\" /dev/null");
+            // mono sees Ctrl+C only in a terminal that is not dumb; exec leaves no sh in between
+            var host = StartHost("script", "-qefc \"exec env TERM=xterm mono ADOHost.exe\" /dev/null");
             GetService().RegisterProcessId(Process.GetCurrentProcess().Id);
 
             host.StandardInput.Write('\x03');
