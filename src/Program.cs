@@ -5,6 +5,7 @@ using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Channels.Ipc;
 using System.Runtime.Serialization.Formatters;
 using System.Runtime.Serialization.Formatters.Binary;
+using System.Security.Principal;
 using System.Threading;
 using Data.Remote;
 using Data.Remote.Proxy;
@@ -31,9 +32,12 @@ namespace ADOHost
             IDictionary props = new Hashtable();
             props["portName"] = "adoHost";
 
-            // enable the object reference (callbacks)
+            // only the user that runs the host may connect
+            props["authorizedGroup"] = WindowsIdentity.GetCurrent().Name;
+
+            // deserialize only the plain types that the clients send, no object references
             var sinkProvider = new BinaryServerFormatterSinkProvider();
-            sinkProvider.TypeFilterLevel = TypeFilterLevel.Full;
+            sinkProvider.TypeFilterLevel = TypeFilterLevel.Low;
 
             // create the channel with the above mentioned properties
             ChannelServices.RegisterChannel(new IpcChannel(props, null, sinkProvider), false);
