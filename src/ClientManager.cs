@@ -12,13 +12,13 @@ namespace ADOHost
     /// </summary>
     class ClientManager : IClientManager
     {
-        private EventWaitHandle keepRunnting;
+        private EventWaitHandle keepRunning;
         private Timer timer;
         private List<Process> processes;
 
         public ClientManager()
         {
-            keepRunnting = new EventWaitHandle(false, EventResetMode.AutoReset);
+            keepRunning = new EventWaitHandle(false, EventResetMode.AutoReset);
             processes = new List<Process>();
 
             timer = new Timer(OnTimer);
@@ -31,7 +31,7 @@ namespace ADOHost
                 e.Cancel = true;
 
                 // let the application exit gracefully
-                keepRunnting.Set();
+                keepRunning.Set();
             };
         }
 
@@ -57,13 +57,13 @@ namespace ADOHost
                     }
                 }
 
-                keepRunnting.Set();
+                keepRunning.Set();
             }
         }
 
         public void Run()
         {
-            keepRunnting.WaitOne();
+            keepRunning.WaitOne();
         }
     }
 }
