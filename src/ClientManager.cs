@@ -24,7 +24,7 @@ namespace ADOHost
             timer = new Timer(OnTimer);
             timer.Change(2000, 1000);
 
-            // handle Crtl+C
+            // handle Ctrl+C
             Console.CancelKeyPress += (sender, e) =>
             {
                 // prevent the process to terminate.
